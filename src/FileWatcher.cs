@@ -83,7 +83,7 @@ namespace Setup
             }
             catch (Exception e)
             {
-                ApiSup.Models.Logger.Write(e.ToString(), false);
+                LoggerSetup.Write(e.ToString(), false);
             }
         }
 

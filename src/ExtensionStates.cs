@@ -1,0 +1,11 @@
+namespace Setup
+{
+    /// <summary>
+    /// The state that FileWatcher.ExtensionStateChanged reports for a browser's extension entry.
+    /// </summary>
+    public enum ExtensionStates
+    {
+        Installed,
+        NotInstalled
+    }
+}

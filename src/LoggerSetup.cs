@@ -46,7 +46,7 @@ namespace Setup
                         string extn = Path.GetExtension(logFilePath);
 
                         int n = 0;
-                        foreach (var item in Directory.GetFiles(Path.GetDirectoryName(_file), name + ".*"))
+                        foreach (var item in Directory.GetFiles(Path.GetDirectoryName(_file), name + "*" + extn))
                         {
                             // Counts back from the last dot over digits: for "install3.log" the
                             // digits are "3", and a name with no digits before the dot, such as

@@ -56,6 +56,21 @@ namespace Setup.Tests
         }
 
         [Fact]
+        public void OpenCopiesALogOverOneMiBToTheNextNumberedName()
+        {
+            string old = new string('x', 1048577);
+            File.WriteAllText(Log, old);
+            File.WriteAllText(Path.Combine(_folder, "install3.log"), "third");
+
+            LoggerSetup.Open(Log);
+
+            Assert.Equal(old, File.ReadAllText(Path.Combine(_folder, "install4.log")));
+            Assert.Equal("third", File.ReadAllText(Path.Combine(_folder, "install3.log")));
+            Assert.StartsWith("START OF LOGGER", File.ReadAllText(Log));
+            Assert.Equal(3, File.ReadAllLines(Log).Length);
+        }
+
+        [Fact]
         public void OpenInAMissingFolderGivesFalseAndWritesStillEcho()
         {
             Assert.False(LoggerSetup.Open(Path.Combine(_folder, "missing", "install.log"), true));

@@ -46,7 +46,7 @@ namespace Setup
                         string extn = Path.GetExtension(logFilePath);
 
                         int n = 0;
-                        foreach (var item in Directory.GetFiles(Path.GetDirectoryName(_file), name + "*" + extn))
+                        foreach (var item in Directory.GetFiles(Path.GetDirectoryName(Path.GetFullPath(_file)), name + "*" + extn))
                         {
                             // Counts back from the last dot over digits: for "install3.log" the
                             // digits are "3", and a name with no digits before the dot, such as
@@ -66,7 +66,7 @@ namespace Setup
                         }
 
                         n++;
-                        string internallogname = Path.GetDirectoryName(_file) + "\\" + name + n.ToString() + extn;
+                        string internallogname = Path.GetDirectoryName(Path.GetFullPath(_file)) + "\\" + name + n.ToString() + extn;
                         // Overwrites any file that already has this numbered name.
                         File.Copy(_file, internallogname, true); // always replace that log!
                         // The file is cleared rather than deleted, so the header below starts it
@@ -117,7 +117,7 @@ namespace Setup
                 argsText.Append("NO PARAMS GIVEN");
             }
 
-            Write(argsText.ToString(), noTimeStamp);
+            Write(message + ": " + argsText.ToString(), noTimeStamp);
         }
 
         public static void Write(string text, bool noTimeStamp = false)

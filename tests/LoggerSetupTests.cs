@@ -98,7 +98,7 @@ namespace Setup.Tests
             Assert.Equal("plain", lines[3]);
             Assert.True(IsStamped(lines[4], "stamped"));
             Assert.True(IsStamped(lines[5], "System.InvalidOperationException: failed"));
-            Assert.True(IsStamped(lines[6], "Called with arguments: [-a, -b"));
+            Assert.True(IsStamped(lines[6], "message: Called with arguments: [-a, -b"));
             Assert.True(IsStamped(lines[7], "message"));
             Assert.Equal(new[] { "description", "====================" }, new[] { lines[8], lines[9] });
             Assert.True(IsStamped(lines[10], "[Program.cs, 12]: text"));
@@ -115,7 +115,7 @@ namespace Setup.Tests
             LoggerSetup.Write("console only");
 
             string text = File.ReadAllText(Log);
-            Assert.Contains(": Called with arguments: [NO PARAMS GIVEN" + Environment.NewLine, text);
+            Assert.Contains(": message: Called with arguments: [NO PARAMS GIVEN" + Environment.NewLine, text);
             Assert.DoesNotContain("console only", text);
             Assert.Contains("console only", _echo.ToString());
         }

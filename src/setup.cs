@@ -29,12 +29,12 @@ namespace Setup
         /// <summary>
         /// Indicates the maximum size of the log before it gets compressed
         /// </summary>
-        public static string LogFileMaxSize = "LogFileMaxSize";
+        public static string LogFileMaxSize = "1M";
 
         /// <summary>
         /// Indicates whether a time saying when an event happened should be written before the message.
         /// </summary>
-        public static string LogTime = "LogTime";
+        public static string LogTime = "yes";
 
         /// <summary>
         /// Not used
@@ -59,7 +59,7 @@ namespace Setup
         /// <summary>
         /// Indicates whether to allow supplementary group IDs	 
         /// </summary>
-        public static string AllowSupplementaryGroups = "AllowSuppplementaryGroups";
+        public static string AllowSupplementaryGroups = "AllowSupplementaryGroups";
 
         /// <summary>
         /// Not applicable to Windows. Indicates if the updater should download database information using DNS.
@@ -69,7 +69,7 @@ namespace Setup
         /// <summary>
         /// Indicates a private database mirror to use by all users.
         /// </summary>
-        public static string DatabaseMirror = "DatabaseMirror";
+        public static string DatabaseMirror = "database.clamav.net";
 
         /// <summary>
         /// Indicates the maximum number of download attempts.

@@ -70,9 +70,9 @@ namespace Setup.Tests
             {
                 string.Format("DatabaseDirectory \"{0}\"", Path.Combine(Folder, "db")),
                 string.Format("UpdateLogFile \"{0}\"", Path.Combine(Folder, "data", LabelSetup.LabelName, "update.log")),
-                "LogFileMaxSize \"LogFileMaxSize\"",
-                "LogTime \"LogTime\"",
-                "DatabaseMirror \"DatabaseMirror\"",
+                "LogFileMaxSize \"1M\"",
+                "LogTime \"yes\"",
+                "DatabaseMirror \"database.clamav.net\"",
                 "MaxAttempts \"5\""
             }, File.ReadAllLines(configPath));
         }

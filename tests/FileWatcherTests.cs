@@ -15,7 +15,8 @@ namespace Setup.Tests
         }
 
         /// <summary>
-        /// Starts a watcher whose events are queued as "browser state"; they come on another thread.
+        /// Starts a watcher whose events are queued as "browser state"; Mono raises each event on a
+        /// thread-pool thread, so two events raised together may come in either order.
         /// </summary>
         private FileWatcher Watch(string folder, BlockingCollection<string> states)
         {
@@ -41,11 +42,11 @@ namespace Setup.Tests
 
             File.WriteAllText(entry, "");
             Assert.Equal("Firefox Installed", Next(states));
+            Assert.Equal("Firefox Installed", Next(closedStates));
             File.Delete(entry);
             Assert.Equal("Firefox NotInstalled", Next(states));
-
-            Assert.Equal("Firefox Installed", Next(closedStates));
             Assert.Equal("Firefox NotInstalled", Next(closedStates));
+
             closed.Close(closed);
             File.WriteAllText(entry, "");
             Assert.Equal("Firefox Installed", Next(states));

@@ -54,21 +54,21 @@ namespace Setup
                             int start = item.LastIndexOf('.') - 1;
                             for (; Char.IsNumber(item[start]); start--) { }
 
-                            string internalname = item.Substring(start + 1);
-                            string interlog = internalname.Remove(internalname.IndexOf('.'));
+                            string numberAndExtension = item.Substring(start + 1);
+                            string digits = numberAndExtension.Remove(numberAndExtension.IndexOf('.'));
 
-                            int printed = 0;
-                            Int32.TryParse(interlog, out printed);
+                            int number = 0;
+                            Int32.TryParse(digits, out number);
 
                             // n ends as the largest such number found, so the copy below gets the
                             // next one (highest 3 gives install4.log).
-                            if (n < printed) n = printed;
+                            if (n < number) n = number;
                         }
 
                         n++;
-                        string internallogname = Path.GetDirectoryName(Path.GetFullPath(_file)) + "\\" + name + n.ToString() + extn;
+                        string numberedLogName = Path.GetDirectoryName(Path.GetFullPath(_file)) + "\\" + name + n.ToString() + extn;
                         // Overwrites any file that already has this numbered name.
-                        File.Copy(_file, internallogname, true); // always replace that log!
+                        File.Copy(_file, numberedLogName, true); // always replace that log!
                         // The file is cleared rather than deleted, so the header below starts it
                         // afresh.
                         File.WriteAllText(_file, string.Empty); // empty!

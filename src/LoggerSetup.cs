@@ -169,7 +169,7 @@ namespace Setup
         public static void Write(string file, int line, string text, string exceptionMessage = null)
         {
             _buffer.Length = 0;
-            _buffer.AppendFormat("{0}: [{1}, {2}]: {3}{4}", new object[] { DateTime.Now, file, line, text, Environment.NewLine });
+            _buffer.AppendFormat("{0}: [{1}, {2}]: {3}{4}", DateTime.Now, file, line, text, Environment.NewLine);
 
             if (exceptionMessage != null)
             {

@@ -75,7 +75,7 @@ namespace Setup
                     _watcher.Filter = extensionName;
                     _watcher.IncludeSubdirectories = false;
                     _watcher.NotifyFilter = NotifyFilters.LastAccess | NotifyFilters.LastWrite
-                                            | NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite | NotifyFilters.LastAccess;
+                                            | NotifyFilters.FileName | NotifyFilters.DirectoryName;
                     // Set last, after the handlers and filter are in place, so no event is raised
                     // under a partial configuration.
                     _watcher.EnableRaisingEvents = true;

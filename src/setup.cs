@@ -185,9 +185,9 @@ namespace Setup
         /// Indicates whether bytecode signatures are used.
         /// </summary>
         public static string Bytecode = "Bytecode";
-        #endregion Configration constants and variables
+        #endregion Configuration constants and variables
 
-        #region Contructors
+        #region Constructors
 
         /// <summary>
         /// ConfigManager default constructor
